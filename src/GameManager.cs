@@ -328,14 +328,21 @@ public class GameManager : MonoBehaviour
         AppStateMachine.Instance.ChangePhase(GamePhase.LevelEnd);
         // Each best value keeps the larger of the stored value and this run's. The rating is
         // replaced only together with a better accuracy, so the saved grade always matches the
-        // saved best accuracy.
+        // saved best accuracy. The stored values come from the level's save, since data may be
+        // the menu's unplayed level; the best combo is the run's longest streak.
         var newData = data;
-        newData.comboBest = (_combo > data.comboBest) ? _combo : data.comboBest;
-        newData.scoreBest = (_score > data.scoreBest) ? _score : data.scoreBest;
-        if (accuracy > data.accuracyBest)
+        var stored = SaveManager.Instance.LoadLevelScore(data.LevelData.levelName) ?? data;
+        newData.comboBest = (maxComboThisTry > stored.comboBest) ? maxComboThisTry : stored.comboBest;
+        newData.scoreBest = (_score > stored.scoreBest) ? _score : stored.scoreBest;
+        if (accuracy > stored.accuracyBest)
         {
             newData.accuracyBest = accuracy;
             newData.rating = rating;
+        }
+        else
+        {
+            newData.accuracyBest = stored.accuracyBest;
+            newData.rating = stored.rating;
         }
 
         SaveManager.Instance.SaveLevelScore(newData);

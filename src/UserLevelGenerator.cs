@@ -92,6 +92,7 @@ public class UserLevelGenerator : MonoBehaviour
         // normal difficulty.
         newLevelData.LevelData.levelName = saveNamePrefix + levelNameInput.text.Replace("\u200B", "").Trim() + "_normal";
         CreateNewLevelWindow.SetActive(false);
+        SaveManager.Instance.SaveLevelScore(newLevelData);
         SetupPanel(newLevelData);
     }
     public void SetupPanel(ScoreByDifficulty newLevelData)
