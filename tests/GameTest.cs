@@ -6,6 +6,7 @@ using System.Linq;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -88,6 +89,13 @@ public abstract class GameTest
     protected static void SkipDialogue()
     {
         while (Phase == GamePhase.Dialogue) Enter("x", "/wait 0.02");
+    }
+
+    /// <summary>Waits for the results to be typed out and goes back to the menu.</summary>
+    protected static void ExitResults()
+    {
+        RunUntil(() => GameObject.Find("FinishExit")?.GetComponent<Button>().interactable == true);
+        Enter("/click FinishExit", "/wait 0.4");
     }
 
     /// <summary>Runs frames until the condition holds.</summary>

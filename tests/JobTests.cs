@@ -181,8 +181,7 @@ public class JobTests : GameTest
 
         Enter("/click PlayUser", "/wait 0.1");
         Assert.Equal(first, GameManager.data.LevelData.levelNameRU);
-        RunUntil(() => GameObject.Find("FinishExit")?.GetComponent<Button>().interactable == true);
-        Enter("/click FinishExit", "/wait 0.4");
+        ExitResults();
         Assert.NotNull(GameObject.Find("UserLevelsScreen"));
 
         Enter("/click UserNext", "/click Delete", "/wait 0.4");
