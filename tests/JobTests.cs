@@ -149,6 +149,7 @@ public class JobTests : GameTest
         Assert.True(confirm.interactable);
         Enter("/click Confirm");
         File.Delete(copied);
+        File.Delete(song);
 
         Assert.Null(GameObject.Find("CreateWindow"));
         Assert.Equal(2, MainMenu.instance.userLevelScreenToggles.Count);

@@ -202,6 +202,8 @@ public class RuleTests : GameTest
         {
             Directory.Delete(blocked);
             File.WriteAllBytes(target, song);
+            File.Delete(source);
+            File.Delete(newer);
         }
     }
 

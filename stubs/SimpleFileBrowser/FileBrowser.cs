@@ -29,7 +29,7 @@ namespace SimpleFileBrowser
         private static OnSuccess onSuccess;
         private static OnCancel onCancel;
 
-        public static bool IsOpen => onSuccess != null;
+        private static bool IsOpen => onSuccess != null;
 
         public static void SetFilters(bool showAllFilesFilter, params Filter[] filters) => FileBrowser.filters = filters;
 

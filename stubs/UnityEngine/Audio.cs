@@ -25,9 +25,8 @@ namespace UnityEngine
             {
                 using (var file = TagLib.File.Create(path))
                 {
-                    var duration = file.Properties?.Duration ?? TimeSpan.Zero;
                     if (file.Properties == null || file.Properties.AudioChannels == 0) return null;
-                    return new AudioClip { name = System.IO.Path.GetFileNameWithoutExtension(path), length = (float)duration.TotalSeconds };
+                    return new AudioClip { name = System.IO.Path.GetFileNameWithoutExtension(path), length = (float)file.Properties.Duration.TotalSeconds };
                 }
             }
             catch (Exception)

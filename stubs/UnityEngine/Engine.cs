@@ -73,9 +73,9 @@ namespace UnityEngine
         /// <summary>Destroys every object, the kept ones too, and clears all pending work (between tests).</summary>
         public static void Reset()
         {
+            pendingScene = -1;
             pendingDestroy.AddRange(objects.Where(o => o.transform.parent == null));
             EndFrame();
-            pendingScene = -1;
             coroutines.Clear();
             invokes.Clear();
             context.Clear();
@@ -217,7 +217,7 @@ namespace UnityEngine
         {
             if (!owner.gameObject.activeInHierarchy)
             {
-                Debug.LogError($"Coroutine couldn't be started because the the game object '{owner.name}' is inactive!");
+                Debug.LogError($"Coroutine couldn't be started because the game object '{owner.name}' is inactive!");
                 return null;
             }
             var coroutine = new Coroutine { owner = owner, routine = routine };

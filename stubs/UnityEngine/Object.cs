@@ -48,8 +48,6 @@ namespace UnityEngine
         }
 
         public static T FindObjectOfType<T>() where T : Component => FindObjectsOfType<T>().FirstOrDefault();
-
-        public override string ToString() => name;
     }
 
     public sealed class GameObject : Object
@@ -119,7 +117,6 @@ namespace UnityEngine
         public Transform transform => owner.transform;
         public override string name { get => owner.name; set => owner.name = value; }
         public T GetComponent<T>() => owner.GetComponent<T>();
-        public bool TryGetComponent<T>(out T component) => owner.TryGetComponent(out component);
     }
 
     public class Behaviour : Component
@@ -136,8 +133,6 @@ namespace UnityEngine
                 Engine.Refresh(gameObject);
             }
         }
-
-        public bool isActiveAndEnabled => live;
     }
 
     public class MonoBehaviour : Behaviour

@@ -13,7 +13,7 @@ namespace UnityEngine
         private static float frameDelta;
         public static float timeScale { get; set; } = 1f;
         public static float deltaTime { get; private set; }
-        public static float unscaledDeltaTime => frameDelta;
+        internal static float unscaledDeltaTime => frameDelta;
         public static float time { get; private set; }
 
         internal static void BeginFrame(float delta)
@@ -26,7 +26,7 @@ namespace UnityEngine
 
     public enum KeyCode
     {
-        None = 0, Backspace = 8, Return = 13, Escape = 27, Space = 32,
+        None = 0, Escape = 27, Space = 32,
         A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
         RightShift = 303, LeftShift = 304,
     }
@@ -137,7 +137,6 @@ namespace UnityEngine
     {
         public int width, height;
         public RefreshRate refreshRateRatio;
-        public override string ToString() => $"{width} x {height} @ {refreshRateRatio.value}Hz";
     }
 
     public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }
