@@ -284,7 +284,7 @@ namespace UnityEngine
             {
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsInitOnly || f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField)))) continue;
+                    if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute)) || !(f.IsPublic || f.IsDefined(typeof(SerializeField)))) continue;
                     if (TryCopy(f.GetValue(source), map, out object value)) f.SetValue(target, value);
                 }
             }
@@ -323,7 +323,7 @@ namespace UnityEngine
                 copy = list;
                 return true;
             }
-            if (!type.IsSerializable) return false;
+            if (!type.IsDefined(typeof(SerializableAttribute), false)) return false;
             copy = Activator.CreateInstance(type, true);
             CopyFields(value, copy, map);
             return true;
