@@ -151,7 +151,12 @@ namespace UnityEngine
             if (c.awoken) Call(c, "OnDestroy");
             c.destroyed = true;
             components.Remove(c);
-            foreach (var routine in coroutines.Where(r => ReferenceEquals(r.owner, c))) routine.stopped = true;
+            StopCoroutines(c);
+        }
+
+        internal static void StopCoroutines(Component owner)
+        {
+            foreach (var routine in coroutines.Where(r => ReferenceEquals(r.owner, owner))) routine.stopped = true;
         }
 
         private static IEnumerable<GameObject> Subtree(GameObject go)
@@ -188,8 +193,7 @@ namespace UnityEngine
                     c.live = false;
                     Call(c, "OnDisable");
                 }
-                if (!go.activeInHierarchy)
-                    foreach (var routine in coroutines.Where(r => ReferenceEquals(r.owner, c))) routine.stopped = true;
+                if (!go.activeInHierarchy) StopCoroutines(c);
             }
             foreach (var child in go.transform.children.ToArray()) Refresh(child.gameObject);
         }

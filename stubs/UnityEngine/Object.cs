@@ -144,10 +144,7 @@ namespace UnityEngine
             if (routine != null) routine.stopped = true;
         }
 
-        public void StopAllCoroutines()
-        {
-            foreach (var routine in Engine.coroutines.Where(c => ReferenceEquals(c.owner, this))) routine.stopped = true;
-        }
+        public void StopAllCoroutines() => Engine.StopCoroutines(this);
 
         public void Invoke(string methodName, float time) => Engine.invokes.Add((this, methodName, Time.time + time));
     }
