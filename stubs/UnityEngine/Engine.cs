@@ -336,7 +336,7 @@ namespace UnityEngine
         /// <summary>Unity's synchronization context: continuations run on the main thread during a frame.</summary>
         private sealed class MainThreadContext : SynchronizationContext
         {
-            private ConcurrentQueue<(SendOrPostCallback, object)> queue = new ConcurrentQueue<(SendOrPostCallback, object)>();
+            private readonly ConcurrentQueue<(SendOrPostCallback, object)> queue = new ConcurrentQueue<(SendOrPostCallback, object)>();
 
             public override void Post(SendOrPostCallback d, object state) => queue.Enqueue((d, state));
 
@@ -345,11 +345,10 @@ namespace UnityEngine
             /// <summary>Runs what was posted before this frame's pump; what these post waits a frame.</summary>
             public void Pump()
             {
-                var current = Interlocked.Exchange(ref queue, new ConcurrentQueue<(SendOrPostCallback, object)>());
-                while (current.TryDequeue(out var item)) Safely(() => item.Item1(item.Item2));
+                for (int n = queue.Count; n > 0 && queue.TryDequeue(out var item); n--) Safely(() => item.Item1(item.Item2));
             }
 
-            public void Clear() => queue = new ConcurrentQueue<(SendOrPostCallback, object)>();
+            public void Clear() => queue.Clear();
         }
     }
 

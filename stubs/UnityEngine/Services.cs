@@ -141,16 +141,19 @@ namespace UnityEngine
 
     public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }
 
-    /// <summary>A stand-in display: three sizes at 60 and 144 Hz, running at 1920 x 1080, 60 Hz.</summary>
+    /// <summary>
+    /// A stand-in display: three sizes at 60 and 144 Hz, running at 1920 x 1080, 60 Hz. Like the
+    /// player, it keeps the last window size and mode between runs, in PlayerPrefs.
+    /// </summary>
     public static class Screen
     {
         public static Resolution[] resolutions { get; } = new[] { 60, 144 }
             .SelectMany(hz => new[] { (1280, 720), (1920, 1080), (2560, 1440) }.Select(s => new Resolution { width = s.Item1, height = s.Item2, refreshRateRatio = new RefreshRate { value = hz } }))
             .ToArray();
         public static Resolution currentResolution => resolutions[1];
-        public static int width { get; private set; } = 1920;
-        public static int height { get; private set; } = 1080;
-        public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.FullScreenWindow;
+        public static int width => PlayerPrefs.GetInt("Screen width", 1920);
+        public static int height => PlayerPrefs.GetInt("Screen height", 1080);
+        public static FullScreenMode fullScreenMode => (FullScreenMode)PlayerPrefs.GetInt("Screen mode", (int)FullScreenMode.FullScreenWindow);
 
         public static bool fullScreen
         {
@@ -160,9 +163,9 @@ namespace UnityEngine
 
         public static void SetResolution(int width, int height, FullScreenMode mode)
         {
-            Screen.width = width;
-            Screen.height = height;
-            fullScreenMode = mode;
+            PlayerPrefs.SetInt("Screen width", width);
+            PlayerPrefs.SetInt("Screen height", height);
+            PlayerPrefs.SetInt("Screen mode", (int)mode);
             Console.WriteLine($"[Screen] {width} x {height}, {mode}");
         }
     }
