@@ -65,7 +65,8 @@ public class EnemySpawnManager : MonoBehaviour
         {
             list.Remove(list[prev]);
         }
-        int rnd = Random.Range(0, (list.Count + 1)); //считаем рандом из заполненных еще наших коробок
-        return rnd;
+        int rnd = Random.Range(0, list.Count); //считаем рандом из заполненных еще наших коробок
+        // rnd indexes the shortened list, so the spawner's own index is returned.
+        return System.Array.IndexOf(Spawners, list[rnd]);
     }
 }

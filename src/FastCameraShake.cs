@@ -31,7 +31,7 @@ public class FastCameraShake : MonoBehaviour
             float x = Random.Range(-1f, 1f) * magnitude;
             float y = Random.Range(-1f, 1f) * magnitude;
             
-            transform.localPosition = new Vector3(x, y, originalLocalPos.z);
+            transform.localPosition = originalLocalPos + new Vector3(x, y, 0f);
             elapsed += Time.deltaTime;
             yield return null;
         }

@@ -545,7 +545,8 @@ public class GameManager : MonoBehaviour
         StringBuilder sb = new StringBuilder();
         foreach (char c in LevelSequence)
         {
-            if (!CheckIfPunctuation(c))
+            // Punctuation is auto-hit and '#' is a rest, so neither is a note.
+            if (!CheckIfPunctuation(c) && c != '#')
             {
                 sb.Append(c);
             }

@@ -49,7 +49,7 @@ public class InputManager : MonoBehaviour
             UIManager.Instance.PauseGame();
         }
 
-        if (Input.inputString != "" && AppStateMachine.Instance.CurrentPhase == GamePhase.Gameplay)
+        if (Input.inputString != "" && AppStateMachine.Instance != null && AppStateMachine.Instance.CurrentPhase == GamePhase.Gameplay)
         {
             // Only frames with exactly one typed character are passed on. If several characters
             // arrive in one frame, all of them are dropped.

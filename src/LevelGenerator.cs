@@ -73,8 +73,7 @@ public class LevelGenerator : MonoBehaviour
         
         if (SaveManager.Instance != null)
         {
-            // The load here appends ".json", which the built-in levels in Start do not.
-            normalSave = SaveManager.Instance.LoadLevelScore(data.LevelData.levelName + ".json");
+            normalSave = SaveManager.Instance.LoadLevelScore(data.LevelData.levelName);
         }
         if (normalSave == null)
         {
@@ -82,8 +81,8 @@ public class LevelGenerator : MonoBehaviour
         }
 
         currentScoreByDifficulty = data;
-        // Both the level to play and the data shown point to this same object.
-        currentSavedData = data;
+        // The level to play is the given data; the results shown come from its save.
+        currentSavedData = normalSave;
         
         levelName = data.LevelData.levelNameRU;
         

@@ -83,7 +83,8 @@ public class MainMenu : MonoBehaviour
         OnLevelToggleValueChanged(levelIndexSelected);
 
         userLevelIndexSelected = 0;
-        // If userLevelScreenToggles is empty, this line throws.
+        // With no user level toggles there is nothing to select.
+        if (userLevelScreenToggles.Count == 0) return;
         userLevelScreenToggles[userLevelIndexSelected].isOn = true;
         OnUserLevelToggleValueChanged(userLevelIndexSelected);
     }
@@ -113,7 +114,7 @@ public class MainMenu : MonoBehaviour
     public void OnMainToggleValueChanged(int option)
     {
         // Быстро скрываем предыдущую панель и показываем новую через статический метод
-        PaperAnimation.SwitchPanels(activeLevelScreen, MainScreens[option]);
+        PaperAnimation.SwitchPanels(activeMainScreen, MainScreens[option]);
         
         activeMainScreen = MainScreens[option];
         foreach (GameObject screen in MainScreens)

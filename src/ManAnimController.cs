@@ -2,8 +2,8 @@ using System.Threading.Tasks;
 using UnityEngine;
 
 /// <summary>
-/// Drives the character's reaction triggers and scales each clip's speed so one loop lasts one
-/// beat.
+/// Drives the character's reaction triggers and scales each clip's speed so one loop lasts
+/// beatsPerCycle beats.
 /// </summary>
 public class ManAnimController : MonoBehaviour
 {
@@ -50,10 +50,10 @@ public class ManAnimController : MonoBehaviour
 
         foreach (var clip in clips)
         {
-            float multiplier = 1.0f;
+            float multiplier = beatsPerCycle;
             float speed = secondsPerBeat * multiplier;
-            // A 1 s clip at 0.5 s per beat gets a speed of 2, so it plays once per beat.
-            // beatsPerCycle is not used here.
+            // A 1 s clip at 0.5 s per beat and one beat per cycle gets a speed of 2, so it plays
+            // once per beat.
             float animationSpeed = clip.length / speed;
             // The Animator needs a float parameter named "Speed_" plus the clip name for each clip
             // it should sync.
@@ -117,13 +117,16 @@ public class ManAnimController : MonoBehaviour
         // The short delay lets a trigger set in the same frame, such as Perfect or Bad, be handled
         // before Idle or Vibing.
         await Task.Delay(2);
-        animator.SetTrigger(IDLE_TAG);
+        // The object may have been destroyed during the delay, for example by a scene change.
+        if (animator != null)
+            animator.SetTrigger(IDLE_TAG);
     }
 
     public async void SetVibing()
     {
         await Task.Delay(2);
-        animator.SetTrigger(VIBING_TAG);
+        if (animator != null)
+            animator.SetTrigger(VIBING_TAG);
     }
     
     public void SetEaster()

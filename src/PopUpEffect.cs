@@ -27,9 +27,6 @@ public class PopUpEffect : MonoBehaviour
 
     void Start()
     {
-        // The frame-0 look is applied before the first render so the popup does not flash at full
-        // size.
-        ApplyAnim(0f);
         // The gradient is read again here, so any change made to it between Awake and Start
         // becomes the base.
         originalGradient = textMesh.colorGradient;
@@ -40,6 +37,10 @@ public class PopUpEffect : MonoBehaviour
             scaleCurve = AnimationCurve.Linear(0, 1, 1, 1);
         if (alphaCurve.keys.Length == 0)
             alphaCurve = AnimationCurve.Linear(0, 1, 1, 0);
+
+        // The frame-0 look is applied before the first render so the popup does not flash at full
+        // size.
+        ApplyAnim(0f);
     }
 
     void Update()

@@ -27,7 +27,7 @@ public class Pulse : MonoBehaviour
         if (DoPulseOnHit)
         {
             // Subscribes in Start rather than OnEnable because InputManager.Instance is set in
-            // Awake. The subscription is not made again after a re-enable.
+            // Awake. The subscription is released in OnDestroy, so it lasts through a re-enable.
             InputManager.Instance.KeyPressed += PulseOnHit;
         }
 
@@ -37,7 +37,7 @@ public class Pulse : MonoBehaviour
         }
     }
 
-    private void OnDisable()
+    private void OnDestroy()
     {
         if (InputManager.Instance != null && DoPulseOnHit)
         {

@@ -59,8 +59,9 @@ public class UserLevelGenerator : MonoBehaviour
     }
     public void CheckIfCanCreate()
     {
-        // The song field also counts as empty while it still shows its placeholder prompt.
-        if (levelNameInput.text == string.Empty || SongNameInput.text == string.Empty || SongNameInput.text == "Выбрать аудиофайл" || BPMInput.text == string.Empty || LengthInput.text == string.Empty || LevelSequenceInput.text == string.Empty)
+        // The song field also counts as empty while it still shows its placeholder prompt. An empty
+        // input field still holds TextMeshPro's zero-width space, which is stripped first.
+        if (levelNameInput.text.Replace("\u200B", "") == string.Empty || SongNameInput.text == string.Empty || SongNameInput.text == "Выбрать аудиофайл" || BPMInput.text.Replace("\u200B", "") == string.Empty || LengthInput.text.Replace("\u200B", "") == string.Empty || LevelSequenceInput.text.Replace("\u200B", "") == string.Empty)
         {
             ConfirmCreateButton.interactable = false;
         }

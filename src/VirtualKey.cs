@@ -27,6 +27,11 @@ public class VirtualKey : MonoBehaviour
         {
             uiImage.sprite = normalSprite;
         }
+        else if (uiImage != null)
+        {
+            // Without a normal sprite the image's own sprite is the one shown between presses.
+            normalSprite = uiImage.sprite;
+        }
         isShiftKey = targetKey == KeyCode.LeftShift || targetKey == KeyCode.RightShift;
     }
 

@@ -59,6 +59,8 @@ public class JobTests : GameTest
         Assert.Equal(GamePhase.Gameplay, Phase);
 
         Assert.Equal(Rating.Perfect, Hit('с'));
+        Program.Frame();
+        Assert.True(GameObject.Find("Perfect(Clone)").GetComponent<TMP_Text>().colorGradient.topLeft.a > 0.5f);
         Assert.Equal(Rating.Good, Hit('о', 0.1f));
         Assert.Equal("down", GameObject.Find("KeyJ").GetComponent<Image>().sprite.name);
         Assert.Equal(Rating.Bad, Hit('н', -0.17f));

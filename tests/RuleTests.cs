@@ -52,9 +52,11 @@ public class RuleTests : GameTest
     }
 
     [Fact]
-    public void Scheduling_RestsPunctuationAutoKeysAndTheLevelEnd()
+    public void Scheduling_RestsPunctuationAutoKeysEasySpawnerAndTheLevelEnd()
     {
         Play(1, "Easy");
+        var spawner = GameManager.Instance.GetComponent<EnemySpawnManager>();
+        Assert.All(Enumerable.Range(0, 20), _ => Assert.Equal(0, spawner.PeekRandomIndex(0)));
         RunUntil(() => Phase == GamePhase.LevelEnd);
         Assert.Equal((4, 4), (GameManager.Instance.keyCount, GameManager.Instance.notAutoKeyCount));
         Assert.InRange(GameManager.Instance.audioSource.time, 9f, 9.05f);

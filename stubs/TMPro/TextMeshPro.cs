@@ -67,7 +67,7 @@ namespace TMPro
             set
             {
                 m_Text = value;
-                textComponent.text = value.Length > 0 ? value + "\u200B" : "";
+                textComponent.text = value + "\u200B";
                 onValueChanged.Invoke(value);
             }
         }
