@@ -580,16 +580,14 @@ public class GameManager : MonoBehaviour
     }
     public void CalculateLevelRatingFromScore(float accuracy)
     {
-        float accnum = accuracy;
-
         // Thresholds are strict, so exactly 99 grades S, and 20 or below gets "-".
-        if (accnum > 99) rating = "S+";
-        else if (accnum > 95) rating = "S";
-        else if (accnum > 90) rating = "A";
-        else if (accnum > 80) rating = "B";
-        else if (accnum > 70) rating = "C";
-        else if (accnum > 40) rating = "D";
-        else if (accnum > 20) rating = "E";
+        if (accuracy > 99) rating = "S+";
+        else if (accuracy > 95) rating = "S";
+        else if (accuracy > 90) rating = "A";
+        else if (accuracy > 80) rating = "B";
+        else if (accuracy > 70) rating = "C";
+        else if (accuracy > 40) rating = "D";
+        else if (accuracy > 20) rating = "E";
         else rating = "-";
     }
 }

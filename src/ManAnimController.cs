@@ -50,8 +50,7 @@ public class ManAnimController : MonoBehaviour
 
         foreach (var clip in clips)
         {
-            float multiplier = beatsPerCycle;
-            float speed = secondsPerBeat * multiplier;
+            float speed = secondsPerBeat * beatsPerCycle;
             // A 1 s clip at 0.5 s per beat and one beat per cycle gets a speed of 2, so it plays
             // once per beat.
             float animationSpeed = clip.length / speed;
