@@ -14,7 +14,7 @@ public class SaveManager : MonoBehaviour
         Instance = this;
         // Saves live in a "Saves" folder beside the data folder, so they sit outside the build's
         // data directory.
-        folderPath = Path.Combine((Directory.GetParent(Application.dataPath)).FullName, "Saves");
+        folderPath = Path.Combine(Directory.GetParent(Application.dataPath).FullName, "Saves");
     }
 
     void OnDestroy()
@@ -74,9 +74,7 @@ public class SaveManager : MonoBehaviour
         try
         {
             string json = File.ReadAllText(filePath);
-            ScoreByDifficulty loadedData = JsonUtility.FromJson<ScoreByDifficulty>(json);
-
-            return loadedData;
+            return JsonUtility.FromJson<ScoreByDifficulty>(json);
         }
         catch (System.Exception e)
         {

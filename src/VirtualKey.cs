@@ -68,7 +68,7 @@ public class VirtualKey : MonoBehaviour
         StartCoroutine(PressRoutine(delay));
     }
 
-    private System.Collections.IEnumerator PressRoutine(float delay)
+    private IEnumerator PressRoutine(float delay)
     {
         uiImage.sprite = pressedSprite;
         yield return new WaitForSeconds(delay);
